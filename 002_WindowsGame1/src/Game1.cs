@@ -111,8 +111,9 @@ namespace WindowsGame1
         /// </summary>
         volatile int[,] vastaseBoard = new int[20, 10];
         /// <summary>
-        /// Rebuilt each Update as 200 '0'/'1' characters in row-major order. This is the form sent
-        /// to the opponent.
+        /// 200 '0'/'1' characters in row-major order, rebuilt in each playing Update and set whole,
+        /// so the network threads always read a complete board. This is the form sent to the
+        /// opponent.
         /// </summary>
         string boardString = "";
         /// <summary>
@@ -351,21 +352,21 @@ namespace WindowsGame1
             }
             #endregion esc
 
-            // Cleared every frame, so outside play the string is empty.
-            boardString = "";
             #region Playing
             if (gameState == State.Playing || gameState == State.MultiplayerPlaying)
             {
                 // Algoleku string
+                string newBoardString = "";
                 for (int i = 0; i < 20; i++)
                 {
                     for (int j = 0; j < 10; j++)
                     {
                         if (board[i, j] == 1)
-                            boardString += "1";
-                        else boardString += "0";
+                            newBoardString += "1";
+                        else newBoardString += "0";
                     }
                 }
+                boardString = newBoardString;
 
                 time++;
                 comboTime++;
@@ -1400,6 +1401,7 @@ namespace WindowsGame1
             blockDownTime = 0;
             didBlockMove = false;
             board = new int[20, 10];
+            boardString = new string('0', 200);
             Klotsid.next_block = new int[4, 2];
             Klotsid.current_block = new int[4, 2];
             Klotsid.generateFromBlocks();
@@ -1632,18 +1634,15 @@ namespace WindowsGame1
                         {
                             try
                             {
-                                score += 1000;
                                 sendReady = new byte[1024];
                                 // The server sends its board first and then reads the client's. A
                                 // missing opponent therefore blocks here until the socket fails.
                                 sendReady = Encoding.ASCII.GetBytes(boardString);
                                 client.Send(sendReady, sendReady.Length, SocketFlags.None);
-                                score += 1000;
                                 getReadyData = new byte[1024];
                                 data = client.Receive(getReadyData);
                                 getReadyString = Encoding.ASCII.GetString(getReadyData, 0, data);
                                 OpponentBoard(getReadyString);
-                                score += 1000;
                             }
                             catch(Exception)
                             {
