@@ -33,10 +33,10 @@ public class MultiplayerTests
             driver.Until(() => Game1.gameState == Game1.State.MultiplayerPlaying);
             Assert.Equal(810, host.GraphicsDevice.Viewport.Width);
 
-            ((int[,])Get(host, "board"))[19, 0] = 1;
             Set(joiner, "boardString", new string('0', 195) + "11111");
-            driver.Until(() => ((int[,])Get(joiner, "vastaseBoard"))[19, 0] == 1);
             driver.Until(() => Enumerable.Range(5, 5).All(j => ((int[,])Get(host, "vastaseBoard"))[19, j] == 1));
+            ((int[,])Get(host, "board"))[19, 0] = 1;
+            driver.Until(() => ((int[,])Get(joiner, "vastaseBoard"))[19, 0] == 1);
             driver.Frames(50);
             Assert.True((int)Get(host, "score") < 1000);
 
