@@ -4,7 +4,7 @@
 # PATH (/usr/local/bin is on every PATH). Safe to run again.
 set -euo pipefail
 cd "$(dirname "$0")"
-PACKAGES="libsdl2-2.0-0 libopenal1 libopenal-dev libfreeimage-dev ffmpeg fonts-dejavu-core xvfb xauth xdotool imagemagick"
+PACKAGES="libsdl2-2.0-0 libopenal1 libopenal-dev libfreeimage-dev ffmpeg fonts-dejavu-core xvfb xauth"
 if ! dpkg -s $PACKAGES >/dev/null 2>&1; then
     export DEBIAN_FRONTEND=noninteractive
     apt-get update -q
