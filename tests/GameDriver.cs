@@ -78,6 +78,22 @@ public sealed class GameDriver : IDisposable
         target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static).SetValue(target, value);
     }
 
+    /// <summary>
+    /// Fills the board below the spawn rows, all but column 0 so no row clears: the next piece
+    /// cannot leave its spawn and the round ends.
+    /// </summary>
+    public static void BlockSpawn(object game)
+    {
+        var board = (int[,])Get(game, "board");
+        for (int i = 4; i < 20; i++)
+        {
+            for (int j = 1; j < 10; j++)
+            {
+                board[i, j] = 1;
+            }
+        }
+    }
+
     public void Dispose()
     {
         Keys();

@@ -126,14 +126,7 @@ public class TnaguTetrisTests
             var game = Start(driver);
             new Highscore().SaveHiScore("OLD", 40);
             driver.Press(0, Keys.Enter);
-            var board = (int[,])Get(game, "board");
-            for (int i = 4; i < 20; i++)
-            {
-                for (int j = 1; j < 10; j++)
-                {
-                    board[i, j] = 1;
-                }
-            }
+            BlockSpawn(game);
             driver.Until(() => Menu.menuState == Menu.State.Gameover, 2000);
             driver.Press(0, Keys.Z);
             driver.Press(0, Keys.Q);
@@ -246,14 +239,7 @@ public class TnaguTetrisTests
                 Assert.Equal("True", Encoding.ASCII.GetString(buffer, 0, client.Client.Receive(buffer)));
                 client.Client.Send(Encoding.ASCII.GetBytes("True"));
                 driver.Until(() => Menu.menuState == Menu.State.MultiplayerPlaying);
-                var board = (int[,])Get(game, "board");
-                for (int i = 4; i < 20; i++)
-                {
-                    for (int j = 1; j < 10; j++)
-                    {
-                        board[i, j] = 1;
-                    }
-                }
+                BlockSpawn(game);
                 for (int i = 0; i < 2000 && Menu.menuState == Menu.State.MultiplayerPlaying; i++)
                 {
                     driver.Frames(1);

@@ -104,14 +104,7 @@ public class WindowsGame1Tests
                 Highscore.SaveHiScore("P" + i, i * 10);
             }
             driver.Press(0, Keys.Enter);
-            var board = (int[,])Get(game, "board");
-            for (int i = 4; i < 20; i++)
-            {
-                for (int j = 1; j < 10; j++)
-                {
-                    board[i, j] = 1;
-                }
-            }
+            BlockSpawn(game);
             driver.Until(() => Game1.gameState == Game1.State.Gameover, 2000);
             driver.Press(0, Keys.A);
             driver.Press(0, Keys.D1);
