@@ -147,12 +147,14 @@ public class WindowsGame1Tests
     }
 
     [Fact]
-    public void W6_CreateListensOnOptionsPortAndStartsTheRound()
+    public void W6_CreateBackCreateListensOnOptionsPortAndStartsTheRound()
     {
         using (var driver = new GameDriver())
         {
             var game = Start(driver);
             driver.Press(0, Keys.Down);
+            Pick(driver, Game1.State.Multiplayer);
+            Pick(driver, Game1.State.MultiplayerWaitPlayer);
             Pick(driver, Game1.State.Multiplayer);
             Pick(driver, Game1.State.MultiplayerWaitPlayer);
             Assert.Equal(810, game.GraphicsDevice.Viewport.Width);

@@ -304,6 +304,7 @@ namespace WindowsGame1
                     }
                     if (gameState == State.MultiplayerWaitPlayer)
                     {
+                        socket.Close();
                         ChangeGraphicsBack();
                         Menu.newMenuState = State.Multiplayer;
                         Menu.menuRun = true;
@@ -939,6 +940,7 @@ namespace WindowsGame1
                                 switch (Menu.menuArraySelected)
                                 {
                                     case 3:
+                                        socket.Close();
                                         ChangeGraphicsBack();
                                         Menu.menuArraySelected = 0;
                                         Menu.newMenuState = State.Multiplayer;
@@ -1607,9 +1609,18 @@ namespace WindowsGame1
             socket = new Socket(AddressFamily.InterNetwork,
                        SocketType.Stream, ProtocolType.Tcp);
 
-            socket.Bind(ip);
-            socket.Listen(10);
-            Socket client = socket.Accept();
+            Socket client;
+            try
+            {
+                socket.Bind(ip);
+                socket.Listen(10);
+                client = socket.Accept();
+            }
+            catch (Exception)
+            {
+                // Leaving the waiting screen closes the socket, which ends Bind or Accept here.
+                return;
+            }
             gameState = Game1.State.MultiplayerReady;        
             IPEndPoint client_ip = (IPEndPoint)client.RemoteEndPoint;        
             while (true)
