@@ -23,6 +23,19 @@ public class MultiplayerTests
             var host = driver.Start<Game1>();
             driver.Press(0, Keys.Enter);
             driver.Until(() => Game1.gameState == Game1.State.Multiplayer);
+            // Join without a port does nothing; a malformed address ends the join on the main menu.
+            driver.Press(0, Keys.Down);
+            driver.Press(0, Keys.Enter);
+            driver.Until(() => Game1.gameState == Game1.State.MultiplayerJoin);
+            TnaguTetrisTests.Type(driver, "1..2");
+            driver.Press(20, Keys.Enter);
+            Assert.Equal(Game1.State.MultiplayerJoin, Game1.gameState);
+            TnaguTetrisTests.Type(driver, ":1");
+            driver.Press(0, Keys.Enter);
+            driver.Until(() => Game1.gameState == Game1.State.MainMenu && host.GraphicsDevice.Viewport.Width == 470);
+            driver.Press(0, Keys.Down);
+            driver.Press(0, Keys.Enter);
+            driver.Until(() => Game1.gameState == Game1.State.Multiplayer);
             driver.Press(0, Keys.Enter);
             driver.Until(() => Game1.gameState == Game1.State.MultiplayerWaitPlayer);
 

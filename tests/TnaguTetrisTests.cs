@@ -31,7 +31,7 @@ public class TnaguTetrisTests
         driver.Until(() => Menu.menuState == next);
     }
 
-    static void Type(GameDriver driver, string text)
+    internal static void Type(GameDriver driver, string text)
     {
         foreach (char c in text)
         {
@@ -201,6 +201,17 @@ public class TnaguTetrisTests
             Pick(driver, Menu.State.Multiplayer);
             driver.Press(0, Keys.Down);
             Pick(driver, Menu.State.MultiplayerJoin);
+            // Join without a port does nothing, and a malformed address leaves the Join screen.
+            Type(driver, "1..2");
+            driver.Press(0, Keys.Enter);
+            Type(driver, ":1");
+            driver.Press(20, Keys.Enter);
+            Assert.Equal(Menu.State.MultiplayerJoin, Menu.menuState);
+            for (int i = 0; i < 6; i++)
+            {
+                driver.Press(0, Keys.Back);
+            }
+            driver.Press(0, Keys.Down);
             Type(driver, "127.0.0.1:" + ((IPEndPoint)listener.LocalEndPoint).Port);
             Assert.Equal("127.0.0.1:" + ((IPEndPoint)listener.LocalEndPoint).Port, Get(game, "ipPort"));
             driver.Press(0, Keys.Enter);

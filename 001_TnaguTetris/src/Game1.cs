@@ -194,9 +194,11 @@ namespace TnaguTetris
                         break;
                     case Menu.MultiplayerWaitPlayerIntValue:
                         StopServer();
+                        ChangeGraphicsBack();
                         menu.SetNewState(Menu.MultiplayerIntValue, 0);
                         break;
                     case Menu.MultiplayerJoinIntValue:
+                        ChangeGraphicsBack();
                         menu.SetNewState(Menu.MultiplayerIntValue, 0);
                         break;
                     case Menu.OptionsIntValue:
@@ -292,7 +294,7 @@ namespace TnaguTetris
                 // Kiirus level upiks (score/scoreLimit - level)
                 int scoreLimit = mootor.GetScoreLimit();
                 scoreMid = scoreLimit != 0 ? (score / scoreLimit) - mootor.GetLevel() : 0;
-                if (scoreMid >= 1 && scoreLimit != 0)
+                if (scoreMid >= 1 && scoreLimit != 0 && mootor.GetLevel() < 20)
                 {
                     mootor.SetLevel(mootor.GetLevel() + 1);
                     gameInfoText = "Level up";
@@ -524,17 +526,22 @@ namespace TnaguTetris
                         case Menu.MultiplayerJoinIntValue:
                             switch (menu.menuArraySelected)
                             {
-                                // Expects "address:port"; the join thread moves the state on once
-                                // it is connected.
+                                // Expects "address:port", or does nothing without a whole number
+                                // after the colon; the join thread moves the state on once it is
+                                // connected.
                                 case 2:
                                     string[] getServer = ipPort.Split(':');
+                                    if (getServer.Length < 2 || !int.TryParse(getServer[1], out serverPort))
+                                    {
+                                        break;
+                                    }
                                     serverIp = getServer[0];
-                                    serverPort = int.Parse(getServer[1]);
                                     JoinToServer();
                                     ChangeGraphics();
                                     menu.menuArraySelected = 0;
                                     break;
                                 case 3:
+                                    ChangeGraphicsBack();
                                     menu.SetNewState(Menu.MultiplayerIntValue, 0);
                                     break;
                             }
@@ -680,7 +687,7 @@ namespace TnaguTetris
                             line.Play(0.03f, 0, 0);
                         }
                         // Liigutab ülemised ühe võrra alla
-                        for (int row = i - 1; row > 0; row--)
+                        for (int row = i - 1; row >= 0; row--)
                         {
                             for (int column = 0; column < board.GetLength(1); column++)
                             {
@@ -1015,10 +1022,10 @@ namespace TnaguTetris
         /// </summary>
         void JoinTo()
         {
-            ip = new IPEndPoint(IPAddress.Parse(serverIp), serverPort);
             socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
             try
             {
+                ip = new IPEndPoint(IPAddress.Parse(serverIp), serverPort);
                 socket.Connect(ip);
                 menu.SetState(Menu.MultiplayerReadyIntValue, 0);
                 byte[] data = new byte[1024];
@@ -1040,8 +1047,9 @@ namespace TnaguTetris
                     socket.Send(Encoding.ASCII.GetBytes(boardString));
                 }
             }
-            catch (SocketException)
+            catch (Exception)
             {
+                // A bad address, a refused connection or a lost one ends here.
             }
             EndRound();
             socket.Close();

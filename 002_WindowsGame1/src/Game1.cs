@@ -426,7 +426,7 @@ namespace WindowsGame1
 
                 // Kiirus level upiks (score/scoreLimit - level)
                 scoreMid = scoreLimit != 0 ? (score / scoreLimit) - level : 0;
-                if (scoreMid >= 1 && scoreLimit != 0)
+                if (scoreMid >= 1 && scoreLimit != 0 && level < 20)
                 {
                     level++;
                     gameInfoText = "Level up";
@@ -501,6 +501,7 @@ namespace WindowsGame1
                                 break;
                             case -1:
                                 grayY = 0;
+                                GamePad.SetVibration(PlayerIndex.One, 0, 0);
                                 break;
                         }
                     }
@@ -955,11 +956,14 @@ namespace WindowsGame1
                                 {
                                     case 2:
                                         // Expects "address:port". The address goes to
-                                        // IPAddress.Parse on the join thread, and the port must be
-                                        // a whole number.
+                                        // IPAddress.Parse on the join thread; without a whole
+                                        // number after the colon, Join does nothing.
                                         string[] getServer = ipPort.Split(':');
+                                        if (getServer.Length < 2 || !int.TryParse(getServer[1], out serverPort))
+                                        {
+                                            break;
+                                        }
                                         serverIp = getServer[0];
-                                        serverPort = int.Parse(getServer[1]);
                                         JoinToServer();
                                         ChangeGraphics();
                                         // The state does not change here. The join thread moves it
@@ -1138,17 +1142,14 @@ namespace WindowsGame1
                         for (int j = 0; j < board.GetLength(1); j++)
                         {
                             board[i, j] = 0;
-
-                            // Set inside the column loop, so it runs and the sound plays once per
-                            // cell. This is harmless for grayY but plays the effect ten times.
-                            grayY = 3;
-                            if (sfx == 1)
-                            {
-                                line.Play(0.03f, 0, 0);
-                            }
+                        }
+                        grayY = 3;
+                        if (sfx == 1)
+                        {
+                            line.Play(0.03f, 0, 0);
                         }
                         // Liigutab ülemised ühe võrra alla
-                        for (int row = i - 1; row > 0; row--)
+                        for (int row = i - 1; row >= 0; row--)
                         {
                             for (int column = 0; column < board.GetLength(1); column++)
                             {
@@ -1528,12 +1529,13 @@ namespace WindowsGame1
         /// </summary>
         void JoinTo()
         {
-            // IPv4 TCP only. A bad address string throws here, outside the try.
-            ip = new IPEndPoint(IPAddress.Parse(serverIp), serverPort);
             socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 
             try
             {
+                // IPv4 TCP only. A bad address or port throws here and ends the join as a socket
+                // error does.
+                ip = new IPEndPoint(IPAddress.Parse(serverIp), serverPort);
                 socket.Connect(ip);
                 // The state set here lets the loop below begin the handshake.
                 gameState = Game1.State.MultiplayerReady;    
@@ -1580,11 +1582,12 @@ namespace WindowsGame1
                     }
                 }
             }
-            catch (SocketException)
+            catch (Exception)
             {
-                // A socket error reports Pause as the signal. That value is not one Update acts
-                // on.
-                newGameState = Game1.State.Pause;
+                // Closes the socket and asks Update on the game thread to restore the window and
+                // show the main menu.
+                newGameState = Game1.State.MainMenu;
+                socket.Close();
                 return;
             }
             // Asks Update on the game thread to restore the window and show the main menu.
