@@ -198,7 +198,7 @@ namespace WindowsGame1
             // nextBlockColor.
             for (int i = 0; i < blockColors.GetLength(0); i++)
             {
-                blockColors[i] = Content.Load<Texture2D>(string.Format("blokk" + i));
+                blockColors[i] = Content.Load<Texture2D>("blokk" + i);
 
             }
             blockGray = Content.Load<Texture2D>("blokkHall");
@@ -1023,7 +1023,7 @@ namespace WindowsGame1
                                         ipPort = ipPort.Remove((ipPort.Length - 1), 1);
                                     }
                                 }
-                                else if (Mootor.In_array(Mootor.FormatChar(Convert.ToString(keys)), ipPortArray))
+                                else if (Mootor.In_array(Mootor.FormatChar(keys.ToString()), ipPortArray))
                                 {
                                     ipPort += Mootor.FormatChar(keys.ToString());
                                 }
@@ -1378,8 +1378,8 @@ namespace WindowsGame1
         void alignRight(float right, float top, string text, SpriteFont font, Color color)
         {
             Vector2 textOffset = font.MeasureString(text);
-            Vector2 center = new Vector2(right - textOffset.X, top);
-            spriteBatch.DrawString(font, text, center, color);
+            Vector2 position = new Vector2(right - textOffset.X, top);
+            spriteBatch.DrawString(font, text, position, color);
         }
         /// <summary>
         /// Starts a round: reloads the high scores and options, then clears the board and counters.
@@ -1555,8 +1555,7 @@ namespace WindowsGame1
                             gameState = State.MultiplayerPlaying;
                         }
                         string sendReady = ready.ToString();
-                        byte[] sendReadyData = new byte[1024];
-                        sendReadyData = Encoding.ASCII.GetBytes(sendReady);
+                        byte[] sendReadyData = Encoding.ASCII.GetBytes(sendReady);
                         socket.Send(sendReadyData, sendReadyData.Length, SocketFlags.None);
                     
                     
@@ -1571,7 +1570,6 @@ namespace WindowsGame1
                                 getReady = socket.Receive(sendReadyData);
                                 getReadyString = Encoding.ASCII.GetString(sendReadyData, 0, getReady);
                                 OpponentBoard(getReadyString);
-                                data = new byte[1024];
                                 data = Encoding.ASCII.GetBytes(boardString);
                                 socket.Send(data, data.Length, SocketFlags.None); 
                             }
@@ -1625,16 +1623,13 @@ namespace WindowsGame1
                 return;
             }
             gameState = Game1.State.MultiplayerReady;        
-            IPEndPoint client_ip = (IPEndPoint)client.RemoteEndPoint;        
             while (true)
             {
                 if (gameState == Game1.State.MultiplayerReady) // Ready start loop
                 {
                     // The server always sends "True", then waits for the client's ready string
                     // before starting.
-                    string getReady = ready.ToString();
-                    byte[] sendReady = new byte[1024];
-                    sendReady = Encoding.ASCII.GetBytes("True");
+                    byte[] sendReady = Encoding.ASCII.GetBytes("True");
                     client.Send(sendReady, sendReady.Length, SocketFlags.None);
 
                     byte[] getReadyData = new byte[1024];
@@ -1648,7 +1643,6 @@ namespace WindowsGame1
                         {
                             try
                             {
-                                sendReady = new byte[1024];
                                 // The server sends its board first and then reads the client's. A
                                 // missing opponent therefore blocks here until the socket fails.
                                 sendReady = Encoding.ASCII.GetBytes(boardString);

@@ -31,7 +31,7 @@ namespace WindowsGame1
             {
                 foreach (XElement el in elements)
                 {
-                    value = el.Element(option).Value.ToString();
+                    value = el.Element(option).Value;
                 }
 
                 return int.Parse(value);
