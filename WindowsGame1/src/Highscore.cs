@@ -104,32 +104,32 @@ namespace WindowsGame1
                     var matchingElements = from elements in xmlFile.Elements(XML_DATA_HOLDER_ELEMENT).Elements()
                                            select elements;
 
-                    int e = 0;
+                    int count = 0;
 
                     // Execute the query.
                     foreach (XElement element in matchingElements)
                     {
-                        e++;
+                        count++;
                     }
 
                     //We know length of element
                     //Now we can fill them in to array
-                    names = new string[e];
+                    names = new string[count];
 
                     // Execute the query.
-                    int m = 0;
+                    int i = 0;
                     // Second pass over the same deferred query; it re-walks the loaded document,
                     // so the count from the first pass matches the array size.
                     foreach (XElement element in matchingElements)
                     {
-                        string nam = element.Element("name").Value.ToString();
+                        string name = element.Element("name").Value;
                         // Also parses score, so a player with a missing or non-numeric score
                         // throws and the catch returns a partly filled array.
-                        int sco = int.Parse(element.Element("score").Value);
+                        int score = int.Parse(element.Element("score").Value);
 
 
-                        names[m] = nam;
-                        m++;
+                        names[i] = name;
+                        i++;
                     }
                         
 
@@ -158,30 +158,30 @@ namespace WindowsGame1
                     var matchingElements = from elements in xmlFile.Elements(XML_DATA_HOLDER_ELEMENT).Elements()
                                            select elements;
 
-                    int e = 0;
+                    int count = 0;
 
                     // Execute the query.
                     foreach (XElement element in matchingElements)
                     {
-                        e++;
+                        count++;
                     }
 
                     //We know length of element
                     //Now we can fill them in to array
-                    scores = new int[e];
+                    scores = new int[count];
 
                     // Execute the query.
-                    int m = 0;
+                    int i = 0;
                     foreach (XElement element in matchingElements)
                     {
-                        string nam = element.Element("name").Value.ToString();
+                        string name = element.Element("name").Value;
                         // Also reads name, so a player without a name element throws and the catch
                         // returns scores filled only up to that entry.
-                        int sco = int.Parse(element.Element("score").Value);
+                        int score = int.Parse(element.Element("score").Value);
 
 
-                        scores[m] = sco;
-                        m++;
+                        scores[i] = score;
+                        i++;
                     }
 
 
