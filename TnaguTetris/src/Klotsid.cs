@@ -53,21 +53,21 @@ namespace TnaguTetris
         {
             if (next_block[0, 0] == 0)
             {
-                int utos = RandomNumber(0, blocks.GetLength(0));
-                nextBlockColor = utos;
-                nextBlockName = blockNames[utos];
+                int rnd = RandomNumber(0, blocks.GetLength(0));
+                nextBlockColor = rnd;
+                nextBlockName = blockNames[rnd];
                 for (int i = 0; i < blocks.GetLength(1); i++)
                 {
-                    next_block[i, 0] = blocks[utos, i, 0];
-                    next_block[i, 1] = blocks[utos, i, 1];
+                    next_block[i, 0] = blocks[rnd, i, 0];
+                    next_block[i, 1] = blocks[rnd, i, 1];
                 }
 
-                utos = RandomNumber(0, blocks.GetLength(0));
-                currentBlockColor = utos;
+                rnd = RandomNumber(0, blocks.GetLength(0));
+                currentBlockColor = rnd;
                 for (int j = 0; j < blocks.GetLength(1); j++)
                 {
-                    current_block[j, 0] = blocks[utos, j, 0];
-                    current_block[j, 1] = blocks[utos, j, 1];
+                    current_block[j, 0] = blocks[rnd, j, 0];
+                    current_block[j, 1] = blocks[rnd, j, 1];
                 }
             }
             else
@@ -81,13 +81,13 @@ namespace TnaguTetris
                     current_block[i, 1] = next_block[i, 1];
                 }
 
-                int utos = RandomNumber(0, blocks.GetLength(0));
-                nextBlockColor = utos;
-                nextBlockName = blockNames[utos];
+                int rnd = RandomNumber(0, blocks.GetLength(0));
+                nextBlockColor = rnd;
+                nextBlockName = blockNames[rnd];
                 for (int j = 0; j < blocks.GetLength(1); j++)
                 {
-                    next_block[j, 0] = blocks[utos, j, 0];
-                    next_block[j, 1] = blocks[utos, j, 1];
+                    next_block[j, 0] = blocks[rnd, j, 0];
+                    next_block[j, 1] = blocks[rnd, j, 1];
                 }
             }
 
