@@ -131,9 +131,7 @@ namespace TnaguTetris
                     {
                         if (mootor.GetLevel() < 20)
                         {
-                            int i = mootor.GetLevel();
-                            i += 1;
-                            mootor.SetLevel(i);
+                            mootor.SetLevel(mootor.GetLevel() + 1);
                         }
                         else mootor.SetLevel(0);
                     }
@@ -142,9 +140,7 @@ namespace TnaguTetris
                     {
                         if (mootor.GetLevel() > 0)
                         {
-                            int i = mootor.GetLevel();
-                            i -= 1;
-                            mootor.SetLevel(i);
+                            mootor.SetLevel(mootor.GetLevel() - 1);
                         }
                         else mootor.SetLevel(20);
 
@@ -160,9 +156,7 @@ namespace TnaguTetris
                     {
                         if (mootor.GetScoreLimit() < 50000)
                         {
-                            int i = mootor.GetScoreLimit();
-                            i += 100;
-                            mootor.SetScoreLimit(i);
+                            mootor.SetScoreLimit(mootor.GetScoreLimit() + 100);
                         }
                         else mootor.SetScoreLimit(0);
                     }
@@ -171,9 +165,7 @@ namespace TnaguTetris
                     {
                         if (mootor.GetScoreLimit() > 0)
                         {
-                            int i = mootor.GetScoreLimit();
-                            i -= 100;
-                            mootor.SetScoreLimit(i);
+                            mootor.SetScoreLimit(mootor.GetScoreLimit() - 100);
                         }
                         else mootor.SetScoreLimit(50000);
 
