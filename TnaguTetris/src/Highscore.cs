@@ -38,8 +38,7 @@ namespace TnaguTetris
                 string crScore = Krypteerimine.KrypteeriTulemus(score); 
                 string crName = Krypteerimine.KrypteeriNimi(name);
 
-                string xmlDataHolder = XML_DATA_HOLDER;
-                if (File.Exists(xmlDataHolder))
+                if (File.Exists(XML_DATA_HOLDER))
                 {
                     XDocument hiscoreXMLFile = XDocument.Load(XML_DATA_HOLDER);
                     XElement player = new XElement("player",
@@ -63,8 +62,7 @@ namespace TnaguTetris
         {
             string[] hiNames = new string[0];
 
-            string xmlDataHolder = XML_DATA_HOLDER;
-            if (File.Exists(xmlDataHolder))
+            if (File.Exists(XML_DATA_HOLDER))
             {
                 XDocument hiscoreXMLFile = XDocument.Load(XML_DATA_HOLDER);
                 try
@@ -73,21 +71,19 @@ namespace TnaguTetris
                     // rows, the second fills an array of that size.
                     IEnumerable<XElement> rows = from x in hiscoreXMLFile.Elements(XML_DATA_HOLDER_ELEMENT).Elements() select x;
 
-                    int x1 = 0;
+                    int count = 0;
                     foreach (var row in rows)
                     {
-                        x1++;
+                        count++;
                     }
 
-                    hiNames = new string[x1];
+                    hiNames = new string[count];
                     int i = 0;
                     foreach (var row in rows)
                     {
-                        XElement xml = row;
-
                         // Index i matches the score index in ReadHiScoreScores because both walk
                         // the same rows in document order.
-                        string deName = Krypteerimine.DeKrypteeriNimi(xml.Element("name").Value.ToString());
+                        string deName = Krypteerimine.DeKrypteeriNimi(row.Element("name").Value);
                         hiNames[i] = deName;
                         i++;
 
@@ -106,8 +102,7 @@ namespace TnaguTetris
         {
             int[] hiScores = new int[0];
 
-            string xmlDataHolder = XML_DATA_HOLDER;
-            if (File.Exists(xmlDataHolder))
+            if (File.Exists(XML_DATA_HOLDER))
             {
                 XDocument hiscoreXMLFile = XDocument.Load(XML_DATA_HOLDER);
 
@@ -115,21 +110,19 @@ namespace TnaguTetris
                 {
                     IEnumerable<XElement> rows = from x in hiscoreXMLFile.Elements(XML_DATA_HOLDER_ELEMENT).Elements() select x;
 
+                    int count = 0;
+                    foreach (var row in rows)
+                    {
+                        count++;
+                    }
+
+                    hiScores = new int[count];
                     int i = 0;
                     foreach (var row in rows)
                     {
+                        int deScore = Krypteerimine.DeKrypteeriTulemus(row.Element("score").Value);
+                        hiScores[i] = deScore;
                         i++;
-                    }
-
-                    hiScores = new int[i];
-                    int x1 = 0;
-                    foreach (var row in rows)
-                    {
-                        XElement xml = row;
-
-                        int deScore = Krypteerimine.DeKrypteeriTulemus(xml.Element("score").Value);
-                        hiScores[x1] = deScore;
-                        x1++;
                     }
                     return hiScores;
                 }
