@@ -7,14 +7,14 @@ using Xunit;
 using static GameDriver;
 
 /// <summary>
-/// W7: a hosting WindowsGame1, run with keys, and a second Game1 joining it over loopback through
+/// A hosting WindowsGame1, run with keys, and a second Game1 joining it over loopback through
 /// its own JoinTo; each side's exchange code shows the other's board.
 /// </summary>
 [Collection("Game")]
 public class MultiplayerTests
 {
     [Fact]
-    public void W7_HostAndJoinerExchangeBoards()
+    public void HostAndJoinerExchangeBoards()
     {
         using (var driver = new GameDriver())
         {

@@ -10,8 +10,9 @@ using Xunit;
 using static GameDriver;
 
 /// <summary>
-/// Jobs T1 to T8 through TnaguTetris's own Game1, started as Program starts it, with keys; then
-/// the Menu and Highscore rules they rest on.
+/// Menus, play, pause, game over, options, help, credits and multiplayer through TnaguTetris's
+/// own Game1, started as Program starts it, with keys; then the Menu and Highscore rules they rest
+/// on.
 /// </summary>
 [Collection("Game")]
 public class TnaguTetrisTests
@@ -55,7 +56,7 @@ public class TnaguTetrisTests
     }
 
     [Fact]
-    public void T1_MainMenuSlidesAndFadesToTheNextScreen()
+    public void MainMenuSlidesAndFadesToTheNextScreen()
     {
         using (var driver = new GameDriver())
         {
@@ -78,7 +79,7 @@ public class TnaguTetrisTests
     }
 
     [Fact]
-    public void T2_PlayMovesDropsLocksAndCentresTheNextPiece()
+    public void PlayMovesDropsLocksAndCentresTheNextPiece()
     {
         using (var driver = new GameDriver())
         {
@@ -99,7 +100,7 @@ public class TnaguTetrisTests
     }
 
     [Fact]
-    public void T3_PauseStopsTheClockAndResumes()
+    public void PauseStopsTheClockAndResumes()
     {
         using (var driver = new GameDriver())
         {
@@ -119,7 +120,7 @@ public class TnaguTetrisTests
     }
 
     [Fact]
-    public void T4_GameOverStoresEncodedScoreAndShowsItDecoded()
+    public void GameOverStoresEncodedScoreAndShowsItDecoded()
     {
         using (var driver = new GameDriver())
         {
@@ -144,7 +145,7 @@ public class TnaguTetrisTests
     }
 
     [Fact]
-    public void T5_OptionsChangeThroughMootorAndStore()
+    public void OptionsChangeThroughMootorAndStore()
     {
         using (var driver = new GameDriver())
         {
@@ -172,7 +173,7 @@ public class TnaguTetrisTests
     }
 
     [Fact]
-    public void T6_HelpAndCreditsGoBack()
+    public void HelpAndCreditsGoBack()
     {
         using (var driver = new GameDriver())
         {
@@ -189,7 +190,7 @@ public class TnaguTetrisTests
     }
 
     [Fact]
-    public void T7_JoinTypedAddressAndExchangeBoards()
+    public void JoinTypedAddressAndExchangeBoards()
     {
         using (var driver = new GameDriver())
         using (var listener = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
@@ -236,7 +237,7 @@ public class TnaguTetrisTests
     }
 
     [Fact]
-    public void T8_ToppingOutEndsBothSidesOnMultiplayerGameOver()
+    public void ToppingOutEndsBothSidesOnMultiplayerGameOver()
     {
         using (var driver = new GameDriver())
         {

@@ -8,7 +8,8 @@ using Xunit;
 using static GameDriver;
 
 /// <summary>
-/// Jobs W1 to W6 through WindowsGame1's own Game1, started as Program starts it, with keys.
+/// Menus, play, pause, game over, options and hosting through WindowsGame1's own Game1, started
+/// as Program starts it, with keys.
 /// </summary>
 [Collection("Game")]
 public class WindowsGame1Tests
@@ -28,7 +29,7 @@ public class WindowsGame1Tests
     }
 
     [Fact]
-    public void W1_MainMenuMovesWrapsAndPicks()
+    public void MainMenuMovesWrapsAndPicks()
     {
         using (var driver = new GameDriver())
         {
@@ -52,7 +53,7 @@ public class WindowsGame1Tests
     }
 
     [Fact]
-    public void W2_PlayMovesTurnsDropsAndLocks()
+    public void PlayMovesTurnsDropsAndLocks()
     {
         using (var driver = new GameDriver())
         {
@@ -74,7 +75,7 @@ public class WindowsGame1Tests
     }
 
     [Fact]
-    public void W3_PauseResumesAndGoesToMainMenu()
+    public void PauseResumesAndGoesToMainMenu()
     {
         using (var driver = new GameDriver())
         {
@@ -94,7 +95,7 @@ public class WindowsGame1Tests
     }
 
     [Fact]
-    public void W4_GameOverStoresTypedNameAndShowsTopTenHighestFirst()
+    public void GameOverStoresTypedNameAndShowsTopTenHighestFirst()
     {
         using (var driver = new GameDriver())
         {
@@ -121,7 +122,7 @@ public class WindowsGame1Tests
     }
 
     [Fact]
-    public void W5_OptionsEditStoreAndDrop()
+    public void OptionsEditStoreAndDrop()
     {
         using (var driver = new GameDriver())
         {
@@ -147,7 +148,7 @@ public class WindowsGame1Tests
     }
 
     [Fact]
-    public void W6_CreateBackCreateListensOnOptionsPortAndStartsTheRound()
+    public void CreateBackCreateListensOnOptionsPortAndStartsTheRound()
     {
         using (var driver = new GameDriver())
         {
